@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using tgaMerge;
 using Xunit;
 
 namespace tgaMerge.Tests
