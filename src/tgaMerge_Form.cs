@@ -361,10 +361,14 @@ namespace tgaMerge
     private void wait_merge()
     {
       progress_form.merge_thread.Join();
-      this.Enabled=true;
-      // fast_merge is only set by the command-line constructor.
-      if (fast_merge)
-        this.Close();
+      // The form is touched on the UI thread that owns it, not on this one.
+      this.Invoke(new MethodInvoker(delegate
+      {
+        this.Enabled=true;
+        // fast_merge is only set by the command-line constructor.
+        if (fast_merge)
+          this.Close();
+      }));
     }
     #endregion
 

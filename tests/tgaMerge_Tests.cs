@@ -25,7 +25,14 @@ namespace tgaMerge.Tests
       File.WriteAllBytes(Path.Combine(dir, "a.tga"), tga(2, 1, 1, 24, 0, 0, 0, 255));
       File.WriteAllText(Path.Combine(dir, "notes.txt"), "not a tile");
       string output = Path.Combine(dir, "out.tga");
-      Assert.True(run(new tgaMerge_Form(dir, output, 1)));
+      tgaMerge_Form form = new tgaMerge_Form(dir, output, 1);
+      // The window is enabled again and closed on its own thread, not on the one that waits for the merge
+      Thread ui_thread = Thread.CurrentThread;
+      bool touched_from_another_thread = false;
+      form.EnabledChanged += delegate { touched_from_another_thread |= Thread.CurrentThread != ui_thread; };
+      form.FormClosed += delegate { touched_from_another_thread |= Thread.CurrentThread != ui_thread; };
+      Assert.True(run(form));
+      Assert.False(touched_from_another_thread);
       // Type 2, 1 x 2, 32 bits, 8 alpha bits, bottom-left origin: B.TGA's blue row is stored first
       Assert.Equal(new byte[] { 0, 0, 2, 0, 0, 0, 0, 0, 0, 0, 0, 0, 1, 0, 2, 0, 32, 8, 255, 0, 0, 255, 0, 0, 255, 255 }, File.ReadAllBytes(output));
     }
